@@ -1,0 +1,10 @@
+namespace LordaVan.App
+{
+public partial class MainWindow : System.Windows.Window
+{
+    public MainWindow()
+    {
+        InitializeComponent();
+    }
+}
+}
