@@ -58,7 +58,7 @@ public sealed class FeatureLicenseMapper : IFeatureLicenseMapper
 
         // ── Management Packs ──
 
-        new(@"(?i)AWR|Automatic Workload Repository|ASH|Active Session History|ADDM",
+        new(@"(?i)AWR|Automatic Workload Repository|\bASH\b|Active Session History|ADDM",
             "Diagnostics Pack", 7500, "PACK",
             "AWR reports, ASH, ADDM all require Diagnostics Pack"),
 

@@ -91,7 +91,7 @@ public sealed class ComplianceEngine : IComplianceEngine
         var effectiveCores = host.GetEffectiveCores();
 
         var isSoftPartitioned = host.VirtTech == VirtualizationTech.VMware
-            && host.PartitionType == PartitionType.SoftPartition;
+            && host.PartitionType == PartitionType.Soft;
 
         // SE2: cap effective cores at 32
         if (edition == OracleEdition.StandardEdition2)

@@ -1,0 +1,3 @@
+namespace LordaVan.Core.DTOs;
+
+public sealed record SubscriptionStatus(string Plan, string Status, DateTime? RenewsAt);
