@@ -24,10 +24,9 @@ _logger.LogInformation("LMS Parse: {Version} on {Hostname} — {Cores} cores, {F
 result.OracleVersion, result.Hostname, result.PhysicalCores, result.DetectedFeatures.Count, result.RequiredOptions.Count, result.EstimatedExposureUSD);
 return result;
 }
-public LmsParseResult ParseSingleFile(string filename, string content)
-{
-// Auto-detect format based on filename
-var key = filename.ToLower() switch
+public LmsParseResult ParseSingleFile(string filename, string content) => Parse(new Dictionary<string, string> { [KeyFor(filename)] = content });
+/// <summary>The key Parse looks a script output up under, detected from its file name.</summary>
+public static string KeyFor(string filename) => filename.ToLower() switch
 {
 var f when f.Contains("version") => "version",
 var f when f.Contains("host") => "host_info",
@@ -39,12 +38,10 @@ var f when f.Contains("middleware") || f.Contains("weblogic") || f.Contains("fus
 var f when f.Contains("java") || f.Contains("jdk") || f.Contains("jre") => "java",
 _ => filename.Replace(".csv","").Replace(".txt","").Replace(".sql","")
 };
-return Parse(new Dictionary<string, string> { [key] = content });
-}
 private void ParseVersion(string data, LmsParseResult result)
 {
-var m = Regex.Match(data, @"Oracle Database (\d+[c]?)\s+(Enterprise|Standard)\s+Edition.*?(\d+\.\d+\.\d+\.\d+)", RegexOptions.IgnoreCase);
-if (m.Success) { result.OracleVersion = m.Groups[3].Value; result.Edition = m.Groups[2].Value.Contains("Enterprise", StringComparison.OrdinalIgnoreCase) ? OracleEdition.Enterprise : OracleEdition.Standard; }
+var m = Regex.Match(data, @"Oracle Database (\d+[c]?)\s+(Enterprise|Standard)\s+Edition(?<se2> 2| Two)?.*?(\d+\.\d+\.\d+\.\d+)", RegexOptions.IgnoreCase);
+if (m.Success) { result.OracleVersion = m.Groups[3].Value; result.Edition = m.Groups[2].Value.Contains("Enterprise", StringComparison.OrdinalIgnoreCase) ? OracleEdition.EnterpriseEdition : m.Groups["se2"].Success ? OracleEdition.StandardEdition2 : OracleEdition.StandardEdition; }
 var loose = Regex.Match(data, @"(\d{1,2}\.\d+\.\d+\.\d+\.\d+)");
 if (loose.Success && string.IsNullOrEmpty(result.OracleVersion)) result.OracleVersion = loose.Groups[1].Value;
 }
@@ -205,7 +202,7 @@ private void CalculateExposure(LmsParseResult result)
 if (result.PhysicalCores <= 0) return;
 decimal coreFactor = result.Platform?.Contains("SPARC", StringComparison.OrdinalIgnoreCase) == true ? 1.0m : 0.5m;
 result.ProcessorsRequired = (int)Math.Ceiling(result.PhysicalCores * coreFactor);
-decimal dbPrice = result.Edition == OracleEdition.Enterprise ? 47500m : 17500m;
+decimal dbPrice = result.Edition == OracleEdition.EnterpriseEdition ? 47500m : 17500m;
 result.DatabaseExposureUSD = result.ProcessorsRequired * dbPrice;
 result.OptionExposureUSD = result.RequiredOptions.Values.Sum(o => o.PricePerProcessor * result.ProcessorsRequired);
 result.EstimatedExposureUSD = result.DatabaseExposureUSD + result.OptionExposureUSD;
@@ -245,7 +242,7 @@ public sealed class LmsParseResult
 public string? Hostname { get; set; }
 public string? Platform { get; set; }
 public string? OracleVersion { get; set; }
-public OracleEdition Edition { get; set; } = OracleEdition.Enterprise;
+public OracleEdition Edition { get; set; } = OracleEdition.EnterpriseEdition;
 public int PhysicalCores { get; set; }
 public int PhysicalSockets { get; set; }
 public int LogicalCpus { get; set; }

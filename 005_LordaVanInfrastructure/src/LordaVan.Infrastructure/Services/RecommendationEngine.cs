@@ -147,7 +147,7 @@ public sealed class RecommendationEngine
                 OrganizationId = orgId,
                 DatabaseInstanceId = db.Id,
                 HostId = db.HostId,
-                Type = RecommendationType.EditionDowngrade,
+                Type = RecommendationType.EEtoSE2,
                 Title = $"Downgrade {db.InstanceName} from EE to SE2",
                 Description =
                     $"No Enterprise Edition-only features detected. " +
@@ -187,7 +187,7 @@ public sealed class RecommendationEngine
             OrganizationId = orgId,
             HostId = host.Id,
             DatabaseInstanceId = result.DatabaseInstanceId,
-            Type = RecommendationType.VmwareRemediation,
+            Type = RecommendationType.VMwareRepartition,
             Title = $"Fix VMware soft partitioning on {host.Hostname}",
             Description =
                 "Oracle does NOT recognize VMware as hard partitioning. " +
@@ -228,7 +228,7 @@ public sealed class RecommendationEngine
                 {
                     OrganizationId = orgId,
                     DatabaseInstanceId = db.Id,
-                    Type = RecommendationType.OptionDeactivation,
+                    Type = RecommendationType.Decommission,
                     Title = $"Disable {gap.OptionName} on {db.InstanceName}",
                     Description =
                         $"Feature '{gap.TriggerFeature}' triggered {gap.OptionName} licensing. " +
@@ -272,7 +272,7 @@ public sealed class RecommendationEngine
         {
             OrganizationId = orgId,
             DatabaseInstanceId = db.Id,
-            Type = RecommendationType.LicenseReduction,
+            Type = RecommendationType.ReturnCALs,
             Title = $"Return {excessLicenses} excess licenses for {db.InstanceName}",
             Description =
                 $"Database requires {result.ProcessorsRequired} processors but has {result.ProcessorsOwned}. " +
@@ -299,7 +299,7 @@ public sealed class RecommendationEngine
         recs.Add(new LicenseRecommendation
         {
             OrganizationId = orgId,
-            Type = RecommendationType.JavaRemediation,
+            Type = RecommendationType.OracleJdkRemoval,
             Title = $"Replace {javaInstalls.Count} Oracle Java installations",
             Description =
                 $"Found {javaInstalls.Count} Oracle JDK installations requiring " +
@@ -344,7 +344,7 @@ public sealed class RecommendationEngine
         recs.Add(new LicenseRecommendation
         {
             OrganizationId = orgId,
-            Type = RecommendationType.ServerConsolidation,
+            Type = RecommendationType.Consolidate,
             Title = $"Consolidate {smallHosts.Count} small databases",
             Description =
                 $"Found {smallHosts.Count} databases each on dedicated servers with " +
@@ -390,7 +390,7 @@ public sealed class RecommendationEngine
         recs.Add(new LicenseRecommendation
         {
             OrganizationId = orgId,
-            Type = RecommendationType.ConvertToSE2,
+            Type = RecommendationType.PrunNonProd,
             Title = $"Review {testResults.Count} non-production databases",
             Description =
                 $"Found {testResults.Count} databases on test/dev/staging hosts " +
@@ -419,7 +419,7 @@ public sealed class RecommendationEngine
             {
                 OrganizationId = orgId,
                 HostId = m.HostId,
-                Type = RecommendationType.MiddlewareMigration,
+                Type = RecommendationType.PrunStoppedMiddleware,
                 Title = $"Decommission stopped {m.ProductName} on {m.Host?.Hostname}",
                 Description =
                     $"{m.ProductName} {m.Version} is stopped but still installed, " +
@@ -453,7 +453,7 @@ public sealed class RecommendationEngine
             recs.Add(new LicenseRecommendation
             {
                 OrganizationId = orgId,
-                Type = RecommendationType.MiddlewareConsolidation,
+                Type = RecommendationType.MiddlewareAudit,
                 Title = $"Review licensing for {unlicensed.Count} active middleware products",
                 Description =
                     $"Running middleware ({productNames}) has ${totalExposure:N0} total exposure. " +

@@ -148,7 +148,7 @@ public sealed class CloudDiscoveryService
         };
 
         var licenseMultiplier = licenseModel == CloudLicenseModel.LicenseIncluded
-            ? (edition == OracleEdition.Enterprise ? 2.0m : 1.5m)
+            ? (edition == OracleEdition.EnterpriseEdition ? 2.0m : 1.5m)
             : 1.0m; // BYOL has no license markup
 
         // Provider-specific multipliers
@@ -159,8 +159,8 @@ public sealed class CloudDiscoveryService
 
     private static OracleEdition ParseEdition(string? edition) => edition?.ToLower() switch
     {
-        "ee" or "enterprise" => OracleEdition.Enterprise, "se2" or "standard-two" => OracleEdition.StandardTwo,
-        "se" or "standard" => OracleEdition.Standard, _ => OracleEdition.Enterprise,
+        "ee" or "enterprise" => OracleEdition.EnterpriseEdition, "se2" or "standard-two" => OracleEdition.StandardEdition2,
+        "se" or "standard" => OracleEdition.StandardEdition, _ => OracleEdition.EnterpriseEdition,
     };
 
     private static CloudLicenseModel ParseLicenseModel(string? model) => model?.ToLower() switch

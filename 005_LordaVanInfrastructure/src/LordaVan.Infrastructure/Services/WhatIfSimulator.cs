@@ -112,7 +112,7 @@ public sealed class WhatIfSimulator
             case "DowngradeEdition":
                 foreach (var r in results.Where(r => r.DatabaseInstanceId.ToString() == action.TargetId))
                 {
-                    if (r.DatabaseInstance?.Edition == OracleEdition.ENTERPRISE)
+                    if (r.DatabaseInstance?.Edition == OracleEdition.EnterpriseEdition)
                     {
                         r.TotalExposureUSD *= 17500m / 47500m;
                         impact.Description = "Downgraded to SE2 (37% of EE cost)";
@@ -142,11 +142,11 @@ public sealed class WhatIfSimulator
                     // Simulate: distribute entitlement to reduce exposure
                     foreach (var r in results.Where(r => r.TotalExposureUSD > 0).OrderByDescending(r => r.TotalExposureUSD))
                     {
-                        var unitCost = r.DatabaseInstance?.Edition == OracleEdition.STANDARD2 ? 17500m : 47500m;
+                        var unitCost = r.DatabaseInstance?.Edition == OracleEdition.StandardEdition2 ? 17500m : 47500m;
                         var coverable = addCount * unitCost;
                         var coverage = Math.Min(r.TotalExposureUSD, coverable);
                         r.TotalExposureUSD -= coverage;
-                        addCount -= (int)(coverage / unitCost);
+                        addCount -= (int)Math.Ceiling(coverage / unitCost);
                         if (addCount <= 0) break;
                     }
                     impact.Description = "Added processor licenses";

@@ -75,7 +75,7 @@ public sealed class ScanProcessingService
                 _db.Snapshots.Add(snapshot);
                 await _db.SaveChangesAsync(ct);
                 _logger.LogInformation(
-                    "Snapshot saved: {Id} (hash: {Hash})", snapshot.Id, snapshot.SnapshotHash[..20]);
+                    "Snapshot saved: {Id} (hash: {Hash})", snapshot.Id, snapshot.SnapshotHash[..Math.Min(20, snapshot.SnapshotHash.Length)]);
             }
             else
             {
@@ -416,7 +416,7 @@ public sealed class ScanProcessingService
                 InstanceName = instanceName,
                 Edition = parsed.Edition,
                 Version = parsed.Version ?? "Unknown",
-                DatabaseName = parsed.DatabaseUniqueName,
+                DatabaseName = parsed.DatabaseUniqueName ?? parsed.DatabaseName ?? instanceName,
                 IsDataGuard = parsed.DatabaseRole?.Contains("STANDBY", StringComparison.OrdinalIgnoreCase) == true
             };
             _db.DatabaseInstances.Add(database);
@@ -675,12 +675,12 @@ public sealed class ScanProcessingService
     private static OracleEdition DetectEdition(string banner)
     {
         var upper = banner.ToUpperInvariant();
-        if (upper.Contains("ENTERPRISE")) return OracleEdition.Enterprise;
-        if (upper.Contains("STANDARD EDITION TWO") || upper.Contains("SE2")) return OracleEdition.StandardEdition2;
+        if (upper.Contains("ENTERPRISE")) return OracleEdition.EnterpriseEdition;
+        if (upper.Contains("STANDARD EDITION 2") || upper.Contains("STANDARD EDITION TWO") || upper.Contains("SE2")) return OracleEdition.StandardEdition2;
         if (upper.Contains("STANDARD")) return OracleEdition.StandardEdition;
-        if (upper.Contains("EXPRESS") || upper.Contains("XE")) return OracleEdition.ExpressEdition;
+        if (upper.Contains("EXPRESS") || upper.Contains("XE")) return OracleEdition.Express;
         if (upper.Contains("PERSONAL")) return OracleEdition.PersonalEdition;
-        return OracleEdition.Enterprise;
+        return OracleEdition.EnterpriseEdition;
     }
 
     private static string ExtractVersion(string banner)
