@@ -30,15 +30,15 @@ public sealed partial class AuditReportGenerator
         {
             table.ColumnsDefinition(c => { c.RelativeColumn(); c.RelativeColumn(); c.RelativeColumn(); c.RelativeColumn(); c.RelativeColumn(); c.RelativeColumn(); });
 
-            table.Cell().Element(c => KpiCell(c, $"{databases.Count}", T("databases")));
-            table.Cell().Element(c => KpiCell(c, $"{hosts.Count}", T("servers")));
-            table.Cell().Element(c => KpiCell(c, $"{compliant}/{databases.Count}", T("compliant"),
+            table.Cell().Element(c => KpiBox(c, $"{databases.Count}", T("databases")));
+            table.Cell().Element(c => KpiBox(c, $"{hosts.Count}", T("servers")));
+            table.Cell().Element(c => KpiBox(c, $"{compliant}/{databases.Count}", T("compliant"),
                 compliant == databases.Count ? "green" : "orange"));
-            table.Cell().Element(c => KpiCell(c, $"{avgCompliance:N1}%", T("compliance"),
+            table.Cell().Element(c => KpiBox(c, $"{avgCompliance:N1}%", T("compliance"),
                 avgCompliance >= 90 ? "green" : "red"));
-            table.Cell().Element(c => KpiCell(c, $"${totalExposure:N0}", T("total_exposure"),
+            table.Cell().Element(c => KpiBox(c, $"${totalExposure:N0}", T("total_exposure"),
                 totalExposure > 0 ? "red" : "green", T("based_on_latest")));
-            table.Cell().Element(c => KpiCell(c, $"{T("grade")}: {grade}", T("risk_rating"),
+            table.Cell().Element(c => KpiBox(c, $"{T("grade")}: {grade}", T("risk_rating"),
                 grade is "D" or "F" ? "red" : grade is "C" ? "orange" : "green"));
         });
     }

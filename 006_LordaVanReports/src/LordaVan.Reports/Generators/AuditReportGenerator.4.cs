@@ -151,43 +151,7 @@ public sealed partial class AuditReportGenerator
             .FontColor(Colors.Blue.Darken2);
 
         var recent = trends.OrderByDescending(t => t.Date).Take(14).OrderBy(t => t.Date).ToList();
-        col.Item().Table(table =>
-        {
-            table.ColumnsDefinition(c =>
-            {
-                c.RelativeColumn(1);
-                c.RelativeColumn(0.7f); c.RelativeColumn(0.7f); c.RelativeColumn(0.7f);
-                c.RelativeColumn(0.7f); c.RelativeColumn(0.7f); c.RelativeColumn(1.2f);
-            });
-
-            var headers = new[]
-            {
-                T("date"), T("total"), T("compliant_col"), T("at_risk_col"),
-                T("non_compliant_col"), T("upc_col"), T("exposure_col")
-            };
-            table.Header(header =>
-            {
-                foreach (var h in headers)
-                    header.Cell().Background(Colors.Blue.Darken2)
-                        .Padding(4).Text(h).Bold().FontSize(7).FontColor(Colors.White);
-            });
-
-            foreach (var t in recent)
-            {
-                table.Cell().Padding(3).Text(t.Date.ToString("MM/dd")).FontSize(8);
-                table.Cell().Padding(3).Text($"{t.TotalDatabases}").FontSize(8);
-                table.Cell().Padding(3).Text($"{t.CompliantCount}").FontSize(8)
-                    .FontColor(Colors.Green.Medium);
-                table.Cell().Padding(3).Text($"{t.AtRiskCount}").FontSize(8)
-                    .FontColor(Colors.Orange.Medium);
-                table.Cell().Padding(3).Text($"{t.NonCompliantCount}").FontSize(8)
-                    .FontColor(Colors.Red.Medium);
-                table.Cell().Padding(3).Text($"{t.UnlicensedProcessors}").FontSize(8);
-                table.Cell().Padding(3)
-                    .Text($"${t.TotalExposureUSD:N0}").FontSize(8).Bold()
-                    .FontColor(t.TotalExposureUSD > 0 ? Colors.Red.Medium : Colors.Green.Medium);
-            }
-        });
+        col.Item().Table(table => ComposeRecentTrendsTable(table, recent));
     }
 
     private void ComposeScanHistory(ColumnDescriptor col,

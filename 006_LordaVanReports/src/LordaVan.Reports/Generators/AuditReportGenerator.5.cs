@@ -179,7 +179,7 @@ public sealed partial class AuditReportGenerator
             if (employees != "—") Row(T("lbl_employees"), employees);
             Row(T("lbl_analysis_date"), now.ToString("yyyy-MM-dd HH:mm UTC"));
             Row(T("lbl_servers_analyzed"), hosts.Count.ToString());
-            Row(T("Databases analyzed"), databases.Count.ToString());
+            Row(T("lbl_dbs_analyzed"), databases.Count.ToString());
             Row(T("lbl_report_tool"), "LordaVan Desktop v2.5");
             if (notes != "—") Row(T("lbl_notes"), notes);
         });

@@ -1,6 +1,5 @@
 using LordaVan.Core.Entities;
 using LordaVan.Core.Interfaces;
-using LordaVan.Reports.Models;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
 using QuestPDF.Helpers;

@@ -1,9 +1,3 @@
-using LordaVan.Core.Analysis.Compliance;
-using LordaVan.Core.Analysis.Licensing;
-using LordaVan.Core.Analysis.Pricing;
-using LordaVan.Core.Analysis.WhatIf;
-using LordaVan.Core.Models;
-using LordaVan.Reports.Models;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

@@ -514,7 +514,7 @@ public sealed class ExcelReportGenerator
     private void BuildDatabaseDetailSheet(XLWorkbook wb, IReadOnlyList<ComplianceResult> results,
         IReadOnlyList<OracleDatabaseInstance> databases, IReadOnlyList<DiscoveredHost> hosts)
     {
-        var ws = wb.AddWorksheet(T(""));
+        var ws = wb.AddWorksheet(T("sh_db"));
         ApplyRtl(ws);
 
         int r = 1;
@@ -540,7 +540,7 @@ public sealed class ExcelReportGenerator
             ws.Cell(r, 8).Value  = res.ProcessorsOwned;
             ws.Cell(r, 9).Value  = res.ProcessorGap;
             ws.Cell(r, 10).Value = (double)res.CompliancePercent;
-            ws.Cell(r, 10).Style.NumberFormat.Format = "0.0%";
+            ws.Cell(r, 10).Style.NumberFormat.Format = "0.0\" %\"";
             ws.Cell(r, 11).Value = (double)res.TotalExposureUSD;
             ws.Cell(r, 11).Style.NumberFormat.Format = "$#,##0";
             ws.Cell(r, 12).Value = LordaVan.Reports.Helpers.ReportTranslationHelper.TranslateRisk(res.RiskLevel.ToString(), _lang);
@@ -841,7 +841,7 @@ public sealed class ExcelReportGenerator
             ws.Cell(r, 8).Value = (double)t.OptionExposureUSD;
             ws.Cell(r, 8).Style.NumberFormat.Format = "$#,##0";
             ws.Cell(r, 9).Value = (double)t.OverallCompliancePercent;
-            ws.Cell(r, 9).Style.NumberFormat.Format = "0.0%";
+            ws.Cell(r, 9).Style.NumberFormat.Format = "0.0\" %\"";
             ws.Cell(r, 10).Value = LordaVan.Reports.Helpers.ReportTranslationHelper.TranslateRisk(t.HighestRisk.ToString(), _lang);
             ws.Cell(r, 11).Value = t.CriticalCount;
             ws.Cell(r, 12).Value = t.HighCount;
@@ -911,9 +911,9 @@ public sealed class ExcelReportGenerator
             ws.Cell(r, 5).Style.NumberFormat.Format = "$#,##0";
             if (s.SavingsUSD > 0) ws.Cell(r, 5).Style.Font.FontColor = XLColor.DarkGreen;
             ws.Cell(r, 6).Value = (double)(s.CurrentCompliancePercent ?? 0);
-            ws.Cell(r, 6).Style.NumberFormat.Format = "0.0%";
+            ws.Cell(r, 6).Style.NumberFormat.Format = "0.0\" %\"";
             ws.Cell(r, 7).Value = (double)(s.ProjectedCompliancePercent ?? 0);
-            ws.Cell(r, 7).Style.NumberFormat.Format = "0.0%";
+            ws.Cell(r, 7).Style.NumberFormat.Format = "0.0\" %\"";
             ws.Cell(r, 8).Value = s.IsCalculated ? T("yes") : T("no");
             ws.Cell(r, 9).Value = s.CreatedBy;
             r++;
