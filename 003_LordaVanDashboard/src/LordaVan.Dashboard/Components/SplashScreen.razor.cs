@@ -44,7 +44,7 @@ namespace LordaVan.Dashboard.Components
                 __builder.AddAttribute(1, "class", "splash-screen " + AnimationState);
                 __builder.AddAttribute(2, "b-7t1mmn28yb");
 
-                __builder.AddMarkupContent(3, "<div class=\"splash-logo-container\" b-7t1mmn28yb><img src=\"/images/logo.png\" alt=\"LordaVan\" class=\"splash-logo\" b-7t1mmn28yb></div>");
+                __builder.AddMarkupContent(3, "<div class=\"splash-logo-container\" b-7t1mmn28yb><img src=\"_content/LordaVan.Dashboard/images/logo.png\" alt=\"LordaVan\" class=\"splash-logo\" b-7t1mmn28yb></div>");
 
                 if (ShowText)
                 {

@@ -177,6 +177,10 @@ public sealed class RecentScanDto
         Id = id; DatabaseName = databaseName; HostName = hostName;
         ScanDate = scanDate; RiskLevel = riskLevel; ExposureUSD = exposureUSD;
     }
+
+    public static RecentScanDto FromEntity(LordaVan.Core.Entities.ScanSnapshot s) => new(
+        s.Id, s.DatabaseInstance?.InstanceName ?? string.Empty, s.DatabaseInstance?.Host?.Hostname ?? string.Empty,
+        s.ScanStartedAt, s.ComplianceResult?.RiskLevel.ToString() ?? "Low", s.ComplianceResult?.TotalExposureUSD ?? 0);
 }
 
 public sealed class ExposureTrendDto

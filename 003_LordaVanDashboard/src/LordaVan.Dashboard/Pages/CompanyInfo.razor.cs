@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using LordaVan.Core.DTOs;
 using LordaVan.Dashboard.Services;
 
 namespace LordaVan.Dashboard.Pages;

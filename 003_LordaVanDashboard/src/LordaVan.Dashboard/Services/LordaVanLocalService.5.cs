@@ -11,13 +11,6 @@ namespace LordaVan.Dashboard.Services;
 /// </summary>
 public sealed partial class LordaVanLocalService
 {
-    private readonly LordaVanDbContext _db;
-
-    public LordaVanLocalService(LordaVanDbContext db)
-    {
-        _db = db;
-    }
-
     public async Task<DashboardStatsDto> GetDashboardStatsAsync()
     {
         var orgId = await OrgId();
@@ -64,6 +57,7 @@ public sealed partial class LordaVanLocalService
 
         var recentScans = await _db.Snapshots
             .Include(s => s.DatabaseInstance).ThenInclude(d => d.Host)
+            .Include(s => s.ComplianceResult)
             .Where(s => s.DatabaseInstance.Host.Environment.OrganizationId == orgId)
             .OrderByDescending(s => s.ScanStartedAt)
             .Take(10)
@@ -80,16 +74,16 @@ public sealed partial class LordaVanLocalService
             hostCount,
             dbCount,
             snapshotCount,
-            CompliancePercent: Math.Round(compliancePct, 1),
-            TotalExposureUSD: totalExposure,
-            HighestRiskLevel: maxRisk,
-            CriticalDatabases: latest.Count(r => r.RiskLevel == RiskLevel.Critical),
-            HighRiskDatabases: latest.Count(r => r.RiskLevel == RiskLevel.High),
-            MediumRiskDatabases: latest.Count(r => r.RiskLevel == RiskLevel.Medium),
-            LowRiskDatabases: latest.Count(r => r.RiskLevel == RiskLevel.Low),
-            RecentScans: recentScans.Select(RecentScanDto.FromEntity).ToList(),
-            ExposureTrend: trends,
-            Disclaimer: Disclaimer
+            overallCompliance: Math.Round(compliancePct, 1),
+            totalExposure: totalExposure,
+            highestRisk: maxRisk,
+            criticalCount: latest.Count(r => r.RiskLevel == RiskLevel.Critical),
+            highCount: latest.Count(r => r.RiskLevel == RiskLevel.High),
+            mediumCount: latest.Count(r => r.RiskLevel == RiskLevel.Medium),
+            lowCount: latest.Count(r => r.RiskLevel == RiskLevel.Low),
+            recentScans: recentScans.Select(RecentScanDto.FromEntity).ToList(),
+            exposureTrend: trends,
+            disclaimer: Disclaimer
         );
     }
 }

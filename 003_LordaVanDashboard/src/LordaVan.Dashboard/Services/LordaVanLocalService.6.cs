@@ -101,7 +101,7 @@ public sealed partial class LordaVanLocalService
                 ScanDurationMs = 0,
                 SnapshotHash = contentHash,
                 RawDataJson = "{}",
-                Status = ScanStatus.Success,
+                Status = ScanStatus.Completed,
             };
             _db.Snapshots.Add(snapshot);
             await _db.SaveChangesAsync();
@@ -141,7 +141,7 @@ public sealed partial class LordaVanLocalService
 
             // Save compliance result
             var procsRequired = result.ProcessorsRequired;
-            var optionGaps = result.RequiredOptions.Values.Select(o => new { OptionName = o.OptionName, Triggers = string.Join(", ", o.TriggerFeatures), Price = o.PricePerProcessor, ProcsNeeded = procsRequired, TotalExposure = o.PricePerProcessor * procsRequired }).ToList();
+            var optionGaps = result.RequiredOptions.Values.Select(o => new { OptionName = o.OptionName, TriggerFeature = string.Join(", ", o.TriggerFeatures), PricePerProcessor = o.PricePerProcessor, ProcessorsAffected = procsRequired, TotalExposure = o.PricePerProcessor * procsRequired }).ToList();
             var optExposure = optionGaps.Sum(g => g.TotalExposure);
             var totalExposure = result.DatabaseExposureUSD + optExposure;
             var exposureRisk = totalExposure > 500_000m ? RiskLevel.Critical : totalExposure > 100_000m ? RiskLevel.High : totalExposure > 10_000m ? RiskLevel.Medium : RiskLevel.Low;
@@ -241,7 +241,7 @@ public sealed partial class LordaVanLocalService
                 host.PhysicalCores, result.PhysicalSockets > 0 ? result.PhysicalSockets : host.PhysicalSockets,
                 result.LogicalCpus, procsRequired,
                 result.DetectedFeatures.Select(f => new DetectedFeatureDto(f.Name, f.IsUsed, f.UsageCount)).ToList(),
-                result.RequiredOptions.Values.Select(o => new RequiredOptionDto(o.OptionName, o.PricePerProcessor, o.TriggerFeatures)).ToList(),
+                result.RequiredOptions.Values.Select(o => new RequiredOptionDto(o.OptionName, o.PricePerProcessor, o.TriggerFeatures, o.PricePerProcessor * procsRequired)).ToList(),
                 result.InstalledOptions, result.InstalledComponents,
                 result.DatabaseExposureUSD, result.OptionExposureUSD, result.EstimatedExposureUSD);
         }

@@ -6,14 +6,7 @@ using LordaVan.Core.Entities;
 using LordaVan.Core.Enums;
 using LordaVan.Engine;
 using LordaVan.Infrastructure.Data;
-using LordaVan.Infrastructure.Repositories.Config;
-using LordaVan.Infrastructure.Repositories.Reporting;
-using LordaVan.Infrastructure.Security;
 using LordaVan.License;
-using LordaVan.Reports.Pdf;
-using LordaVan.Reports.Render;
-using LordaVan.Reports.Services;
-using LicenseSeverity = LordaVan.Core.Enums.LicenseSeverity;
 
 namespace LordaVan.Dashboard.Services;
 
@@ -22,41 +15,6 @@ namespace LordaVan.Dashboard.Services;
 /// </summary>
 public sealed partial class LordaVanLocalService
 {
-    public async Task<LmsParseResultDto> ParseMixedInputAsync(
-        string projectId, string filePath, string fileContent,
-        CancellationToken ct = default)
-    {
-        var fineGrainedInventory = new List<FineGrainedInventorySummaryDto>();
-        LmsReconciliationResult? lmsReconciliation = null;
-
-        if (!string.IsNullOrWhiteSpace(filePath))
-        {
-            var parser = new LmsParser();
-            lmsReconciliation = await parser.ParseMixedFileAsync(filePath);
-        }
-        else if (!string.IsNullOrWhiteSpace(fileContent))
-        {
-            var tempPath = Path.Combine(Path.GetTempPath(),
-                $"lms_mixed_{Guid.NewGuid():N}.csv");
-            try
-            {
-                await File.WriteAllTextAsync(tempPath, fileContent, ct);
-                var parser = new LmsParser();
-                lmsReconciliation = await parser.ParseMixedFileAsync(tempPath);
-            }
-            finally
-            {
-                if (File.Exists(tempPath)) File.Delete(tempPath);
-            }
-        }
-
-        return new LmsParseResultDto(
-            fineGrainedInventory,
-            lmsReconciliation?.Entitlements ?? new(),
-            lmsReconciliation?.MatchedInventory ?? new(),
-            lmsReconciliation?.Discrepancies ?? new());
-    }
-
     public async Task SeedLicenseEntitlementAsync(
         System.Guid id,
         string productName,
@@ -71,7 +29,7 @@ public sealed partial class LordaVanLocalService
         {
             existing.ProductName = productName;
             existing.MetricType = Enum.TryParse<LicenseMetricType>(metricType, true, out var mt)
-                ? mt : LicenseMetricType.Processor;
+                ? mt : LicenseMetricType.ProcessorBased;
             existing.Quantity = quantity;
             existing.ContractNumber = contractNumber;
             existing.SupportExpiry = supportExpiry;
@@ -84,7 +42,7 @@ public sealed partial class LordaVanLocalService
                 Id = id,
                 ProductName = productName,
                 MetricType = Enum.TryParse<LicenseMetricType>(metricType, true, out var mt)
-                             ? mt : LicenseMetricType.Processor,
+                             ? mt : LicenseMetricType.ProcessorBased,
                 Quantity = quantity,
                 ContractNumber = contractNumber,
                 SupportExpiry = supportExpiry,

@@ -6,9 +6,10 @@ using LordaVan.Core.Enums;
 using LordaVan.Infrastructure.Data;
 using LordaVan.Reports.Generators;
 using LordaVan.Infrastructure.Services;
+using LordaVan.Core.Validation;
 using CDto = LordaVan.Core.DTOs.CompanyInfoDto;
-using AlertDto = LordaVan.Core.DTOs.AlertDto;
-using RecommendationDto = LordaVan.Core.DTOs.RecommendationDto;
+using AlertDto = LordaVan.Dashboard.Services.AlertDto;
+using RecommendationDto = LordaVan.Dashboard.Services.RecommendationDto;
 
 namespace LordaVan.Dashboard.Services;
 
@@ -40,11 +41,13 @@ public sealed partial class LordaVanLocalService
         _db.CloudInstances.Add(new CloudOracleInstance
         {
             Id = Guid.NewGuid(), OrganizationId = orgId,
-            Provider = provider, InstanceName = instanceName,
+            Provider = Enum.TryParse<CloudProvider>(provider, true, out var p) ? p : default, InstanceName = instanceName,
             Region = region ?? "us-east-1", InstanceClass = instanceClass,
-            VCpuCount = vCPUs, OracleEdition = edition,
-            LicenseModel = licenseModel, EstimatedMonthlyCost = monthlyCost,
-            IsRunning = true
+            VCPUs = vCPUs, Edition = Enum.TryParse<OracleEdition>(edition, true, out var ed) ? ed : default,
+            LicenseModel = Enum.TryParse<CloudLicenseModel>(licenseModel, true, out var lm) ? lm : default,
+            OracleProcessorsRequired = (int)Math.Ceiling(vCPUs * 0.5),
+            EstimatedMonthlyCloudCostUSD = monthlyCost,
+            Status = "available"
         });
         await _db.SaveChangesAsync();
     }
@@ -53,14 +56,22 @@ public sealed partial class LordaVanLocalService
         string? contractNumber, DateTime? supportExpiry, decimal? unitPrice)
     {
         var orgId = await OrgId();
-        _db.Entitlements.Add(new LicenseEntitlement
+        var entitlement = new LicenseEntitlement
         {
             Id = Guid.NewGuid(), OrganizationId = orgId,
             ProductName = productName,
             MetricType = Enum.Parse<LicenseMetricType>(metricType),
             Quantity = quantity, ContractNumber = contractNumber,
             SupportExpiry = supportExpiry, UnitPrice = unitPrice
-        });
+        };
+        var validation = new EntitlementValidator().Validate(entitlement);
+        if (!validation.IsValid)
+        {
+            var errors = string.Join("; ", validation.Errors.Select(e => e.ErrorMessage));
+            _logger.LogWarning("Entitlement validation failed: {Errors}", errors);
+            throw new InvalidOperationException($"Validation failed: {errors}");
+        }
+        _db.Entitlements.Add(entitlement);
         await _db.SaveChangesAsync();
     }
 
@@ -149,11 +160,11 @@ public sealed partial class LordaVanLocalService
         var orgId = await OrgId();
         var alerts = await _db.Alerts
             .Include(a => a.DatabaseInstance)
-            .Where(a => a.OrganizationId == orgId)
+            .Where(a => a.OrganizationId == orgId && !a.IsDismissed)
             .OrderByDescending(a => a.CreatedAt).Take(50).ToListAsync();
         int unread = alerts.Count(a => !a.IsRead && !a.IsDismissed);
         int critical = alerts.Count(a => a.Severity == AlertSeverity.Critical && !a.IsDismissed);
-        int high = alerts.Count(a => a.Severity == AlertSeverity.Info && !a.IsDismissed);
+        int high = alerts.Count(a => a.Severity == AlertSeverity.Warning && !a.IsDismissed);
         return new AlertSummaryDto(unread, critical, high, alerts.Take(10).Select(MapAlert).ToList());
     }
 

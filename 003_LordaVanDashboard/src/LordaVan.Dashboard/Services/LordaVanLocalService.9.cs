@@ -26,19 +26,19 @@ public sealed partial class LordaVanLocalService
             .OrderBy(t => t.Date).ToListAsync();
 
         if (trends.Count == 0)
-            return new TrendSummaryDto(new List<TrendDataDto>(), 0m, 0m, 0m, "Stable");
+            return new TrendSummaryDto(new List<TrendDataDto>(), 0m, 0m, 0m, "stable");
 
         var latest = trends.Last();
         var baseline = trends.FirstOrDefault(d => d.Date >= DateTime.UtcNow.AddDays(-30));
         var change = baseline != null ? latest.TotalExposureUSD - baseline.TotalExposureUSD : 0m;
         var pctChange = baseline != null ? latest.OverallCompliancePercent - baseline.OverallCompliancePercent : 0m;
-        var direction = change > 1000m ? "Worsening" : (change < -1000m ? "Improving" : "Stable");
+        var direction = change > 1000m ? "worsening" : (change < -1000m ? "improving" : "stable");
 
         return new TrendSummaryDto(
             trends.Select(t => new TrendDataDto(t.Date, t.TotalServers, t.TotalDatabases, t.CompliantDatabases,
                 t.NonCompliantDatabases, t.TotalExposureUSD, t.DatabaseExposureUSD, t.OptionExposureUSD,
                 t.OverallCompliancePercent, t.HighestRisk.ToString(), t.CriticalCount, t.HighCount, t.MediumCount,
-                t.LowCount)).ToList(),
+                t.LowCount, t.ExposureDeltaUSD, t.ComplianceDelta)).ToList(),
             latest.TotalExposureUSD, change, pctChange, direction);
     }
 
@@ -51,7 +51,7 @@ public sealed partial class LordaVanLocalService
             .Where(h => h.Environment.OrganizationId == orgId)
             .OrderBy(h => h.Hostname).ToListAsync())
             .Select(h => new HostDto(h.Id, h.Hostname, h.IpAddress, h.PhysicalCores, h.PhysicalSockets,
-                h.IsVirtualized, h.VirtTech.ToString(), h.PartitionType.ToString(), h.VirtTech == VirtualizationTech.Vmware,
+                h.IsVirtualized, h.VirtTech.ToString(), h.PartitionType.ToString(), h.VirtTech == VirtualizationTech.VMware,
                 h.Databases.Count, h.LastSeenAt)).ToList();
     }
 
@@ -131,7 +131,7 @@ public sealed partial class LordaVanLocalService
             items.Sum(c => c.EstimatedMonthlyCloudCostUSD),
             items.Sum(c => c.BYOLSavingsUSD ?? 0),
             items.Count(c => c.LicenseModel == CloudLicenseModel.LicenseIncluded),
-            items.Count(c => c.LicenseModel == CloudLicenseModel.BringYourOwnLicense),
+            items.Count(c => c.LicenseModel == CloudLicenseModel.BYOL),
             items.Count(c => c.MultiAZ), list);
     }
 }
