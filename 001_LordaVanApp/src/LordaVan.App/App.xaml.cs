@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using LordaVan.Core.Interfaces;
+using LordaVan.Dashboard.Host;
 using LordaVan.Dashboard.Services;
 using LordaVan.Engine.Mappers;
 using LordaVan.Engine.Policy;
@@ -41,61 +42,15 @@ public partial class App : System.Windows.Application
             .WriteTo.Trace(outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level}] {Message}{NewLine}{Exception}")
             .CreateLogger();
 
-        var dbPath = Path.Combine(dataDir, "lordavan.db");
         var dbKey = GetOrCreateDbKey(dataDir);
 
         var services = new ServiceCollection();
         services.AddLogging(builder => builder.AddSerilog(dispose: true));
-
-        services.AddDbContext<LordaVanDbContext>(opt =>
-        {
-            var connection = new SqliteConnection($"Data Source={dbPath};Password={dbKey}");
-            connection.Open();
-            opt.UseSqlite(connection);
-        }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
-
-        services.AddSingleton<IFeatureLicenseMapper, FeatureLicenseMapper>();
-        services.AddSingleton<ICoreFactorResolver, CoreFactorResolver>();
-        services.AddScoped<IComplianceEngine, ComplianceEngine>();
-        services.AddScoped<RecommendationEngine>();
-        services.AddScoped<WhatIfSimulator>();
-        services.AddScoped<LmsScriptParser>();
-        services.AddScoped<AlertService>();
-        services.AddScoped<AuditLogService>();
-        services.AddScoped<TrendService>();
-        services.AddScoped<CloudDiscoveryService>();
-        services.AddScoped<ScanProcessingService>();
-        services.AddScoped<BulkImportService>();
-
-        services.AddScoped<AuditReportGenerator>();
-        services.AddScoped<ExcelReportGenerator>();
-
-        services.AddScoped<LordaVanLocalService>();
-        services.AddSingleton<LocalizationService>();
-        services.AddSingleton<AppStateService>();
+        services.AddLordaVan(dataDir, dbKey, LoadPublicKey());
         services.AddSingleton<IFolderDialogService, FolderDialogService>();
-
-        var policyService = new OraPolicyService(dataDir);
-        policyService.InitializeAsync().GetAwaiter().GetResult();
-        services.AddSingleton(policyService);
-
-        services.AddSingleton(new LicenseManager
-        {
-            ProductId = "LordaVan",
-            TrialDays = 14,
-            DataDir = dataDir,
-            PublicKeyXml = LoadPublicKey(),
-        });
-        services.AddSingleton<LicenseGuardService>();
-
         services.AddWpfBlazorWebView();
 
         Services = services.BuildServiceProvider();
-
-        using var scope = Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<LordaVanDbContext>();
-        db.Database.EnsureCreated();
-        SeedData.EnsureDefaults(db);
     }
 
     private static string LoadPublicKey()

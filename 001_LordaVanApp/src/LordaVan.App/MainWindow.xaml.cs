@@ -5,6 +5,7 @@ public partial class MainWindow : System.Windows.Window
     public MainWindow()
     {
         InitializeComponent();
+        WebView.Services = App.Services;
     }
 }
 }
