@@ -6,6 +6,7 @@ using LordaVan.Dashboard.Services;
 using LordaVan.Web;
 
 var builder = WebApplication.CreateBuilder(args);
+builder.WebHost.UseStaticWebAssets();
 var settings = builder.Configuration.GetSection("LordaVan");
 var dataDir = settings["DataDir"] ?? Path.Combine(Path.GetTempPath(), "LordaVan.Web");
 Directory.CreateDirectory(dataDir);
@@ -18,8 +19,8 @@ builder.Services.AddSingleton<IFolderDialogService>(new SettingsFolderDialogServ
     settings["PickFolder"] ?? dataDir, settings["ReportsDir"] ?? Path.Combine(dataDir, "Reports")));
 
 var app = builder.Build();
-app.UseStaticFiles();
 app.UseAntiforgery();
+app.MapStaticAssets();
 app.MapRazorComponents<HostPage>()
     .AddInteractiveServerRenderMode()
     .AddAdditionalAssemblies(typeof(LordaVan.Dashboard.App).Assembly);
