@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
 using LordaVan.License;
 
 namespace LordaVan.Dashboard.Pages;
@@ -10,6 +11,7 @@ public class Activate : ComponentBase
 {
     [Inject] private NavigationManager Nav { get; set; } = default!;
     [Inject] private LicenseManager LicMgr { get; set; } = default!;
+    [Inject] private IJSRuntime JS { get; set; } = default!;
 
     private string _machineId = "";
     private string _licenseKey = "";
@@ -182,6 +184,7 @@ public class Activate : ComponentBase
 
     private async Task CopyMachineId()
     {
+        await JS.InvokeVoidAsync("navigator.clipboard.writeText", _machineId);
         _copyText = "Copied!";
         StateHasChanged();
         await Task.Delay(2000);
