@@ -23,7 +23,7 @@ public class ExistingPageTests : PageTestContext
         Assert.Contains("erp-prod", page.Markup);
         Assert.Contains("StandardEdition2", page.Markup);
 
-        await page.FindAll("button[title=ui\\.delete]").First().ClickAsync(new());
+        await page.FindAll("tbody button").First().ClickAsync(new());
         Assert.Single((await Get<LordaVanLocalService>().GetCloudSummaryAsync()).Instances);
     }
 
