@@ -119,7 +119,7 @@ public sealed class OraPolicyService
         => ComplianceEngine.ApplyPriceOverrides(policy.FeatureMappings
             .Where(m => m.ListPricePerProc > 0).Select(m => (m.RequiredLicense, m.ListPricePerProc)));
 
-    private static string Key(PolicyCoreFactorEntry c) => $"{c.Vendor}|{c.ProcessorFamily}|{c.ProcessorModel}";
+    private static string Key(PolicyCoreFactorEntry c) => $"{c.Vendor}|{c.ProcessorFamily}|{c.ProcessorModel}|{c.EffectiveDate}";
     private HashSet<string> CoreFactorKeys() => (ActivePolicy?.CoreFactors ?? new()).Select(Key).ToHashSet();
     private HashSet<string> FeatureKeys() => (ActivePolicy?.FeatureMappings ?? new()).Select(f => f.FeatureName).ToHashSet();
     private HashSet<string> RuleKeys() => (ActivePolicy?.PolicyRules ?? new()).Select(r => r.RuleId).ToHashSet();
