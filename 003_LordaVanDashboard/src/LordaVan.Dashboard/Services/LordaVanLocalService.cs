@@ -81,14 +81,18 @@ public sealed partial class LordaVanLocalService
         if (s is not null) { s.IsArchived = true; await _db.SaveChangesAsync(); }
     }
 
-    public async Task CreateWhatIfScenarioAsync(string name, string? description)
+    public async Task CreateWhatIfScenarioAsync(string name, string? description, string? actionsJson = null)
     {
         var orgId = await OrgId();
-        _db.WhatIfScenarios.Add(new WhatIfScenario
+        var scenario = new WhatIfScenario
         {
-            Id = Guid.NewGuid(), OrganizationId = orgId, Name = name,
+            Id = Guid.NewGuid(), OrganizationId = orgId, Name = name, ActionsJson = actionsJson ?? "[]",
             Description = description, CreatedBy = "Local User", CreatedAt = DateTime.UtcNow
-        });
+        };
+        var validation = new WhatIfScenarioValidator().Validate(scenario);
+        if (!validation.IsValid)
+            throw new InvalidOperationException(string.Join("; ", validation.Errors.Select(e => e.ErrorMessage)));
+        _db.WhatIfScenarios.Add(scenario);
         await _db.SaveChangesAsync();
     }
 
