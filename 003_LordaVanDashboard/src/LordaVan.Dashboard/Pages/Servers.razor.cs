@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using LordaVan.Core.Enums;
 using LordaVan.Dashboard.Services;
 
 namespace LordaVan.Dashboard.Pages;
@@ -8,7 +9,6 @@ public partial class Servers
     [Inject] private LocalizationService L { get; set; } = default!;
     [Inject] private LordaVanLocalService Api { get; set; } = default!;
 
-    private static readonly string[] RiskOrder = ["Low", "Medium", "High", "Critical"];
     private List<HostDto>? _servers;
     private ServerDetailDto? _detail;
     // The server detail leaves its databases' risk and exposure empty; the compliance overview holds them.
@@ -24,5 +24,5 @@ public partial class Servers
 
     private List<DatabaseComplianceDto> Of(string host) => _compliance.Values.Where(d => d.HostName == host).ToList();
 
-    private static string? MaxRisk(IEnumerable<string> risks) => risks.MaxBy(r => Array.IndexOf(RiskOrder, r));
+    private static string? MaxRisk(IEnumerable<string> risks) => risks.MaxBy(Enum.Parse<RiskLevel>);
 }

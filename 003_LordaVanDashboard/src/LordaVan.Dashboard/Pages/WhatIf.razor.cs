@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Microsoft.AspNetCore.Components;
+using LordaVan.Core;
 using LordaVan.Dashboard.Services;
 using LordaVan.Infrastructure.Services;
 
@@ -13,7 +14,6 @@ public partial class WhatIf
     /// <summary>The action types WhatIfSimulator applies; those in HostTypes target a host, AddLicenses nothing, the others a database.</summary>
     private static readonly string[] Types = ["RemoveHost", "DowngradeEdition", "ChangePartition", "AddLicenses", "DisableOption", "MigrateToCloud"];
     private static readonly string[] HostTypes = ["RemoveHost", "ChangePartition", "MigrateToCloud"];
-    private static readonly JsonSerializerOptions CaseInsensitive = new() { PropertyNameCaseInsensitive = true };
 
     private List<WhatIfScenarioDto> _scenarios = [];
     private List<HostDto> _hosts = [];
@@ -86,7 +86,7 @@ public partial class WhatIf
 
     private static List<WhatIfAction> Parse(string json)
     {
-        try { return JsonSerializer.Deserialize<List<WhatIfAction>>(json, CaseInsensitive) ?? []; }
+        try { return JsonSerializer.Deserialize<List<WhatIfAction>>(json, JsonDefaults.CaseInsensitive) ?? []; }
         catch (JsonException) { return []; }
     }
 
