@@ -58,4 +58,48 @@ public class ExistingPageTests : PageTestContext
         Assert.False(saved!.NotifyOnRiskChange);
         page.WaitForAssertion(() => Assert.Contains("Saved", page.Markup));
     }
+
+    [Fact]
+    public async Task Middleware_AfterImport_ShowsWebLogicAndItsExposure()
+    {
+        await ImportSamplesAsync("dbprod01");
+        var page = Render<Middleware>();
+        var row = page.WaitForElement("tr.row-exposure");
+        Assert.Contains("Oracle WebLogic Server", row.TextContent);
+        Assert.Equal("$200K", row.QuerySelector(".exposure-val")!.TextContent);
+    }
+
+    [Fact]
+    public async Task Java_AfterImport_ShowsOracleJdkAsLicenceRequired_CostFromEmployeeCount()
+    {
+        var db = Get<LordaVanDbContext>();
+        db.Organizations.Single().EmployeeCount = 250;
+        db.SaveChanges();
+        await ImportSamplesAsync("dbprod01");
+        var page = Render<Java>();
+        var row = page.WaitForElement("tr.row-license-warn");
+        Assert.Contains("1.8.0_381", row.TextContent);
+        Assert.NotNull(row.QuerySelector(".license-req-yes"));
+        Assert.Contains("$45K", page.Find(".summary-grid").TextContent);
+    }
+
+    [Fact]
+    public async Task Scans_AfterImport_ShowsACompletedScanOfTheHost()
+    {
+        await ImportSamplesAsync("dbprod01");
+        var page = Render<Scans>();
+        var pill = page.WaitForElement(".status-pill-completed");
+        Assert.Contains("Completed", pill.TextContent);
+        Assert.Equal("dbprod01", page.Find(".host-name").TextContent);
+    }
+
+    [Fact]
+    public async Task Analytics_AfterImport_ShowsTodaysTrendRow()
+    {
+        await ImportSamplesAsync("dbprod01");
+        var page = Render<Analytics>();
+        var row = page.WaitForElement("tbody tr.table-row-hover");
+        Assert.Equal(DateTime.UtcNow.ToString("dd"), row.QuerySelector(".date-day")!.TextContent);
+        Assert.Equal("1", row.QuerySelector("td.num")!.TextContent);
+    }
 }

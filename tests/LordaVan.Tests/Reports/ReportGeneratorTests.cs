@@ -44,9 +44,11 @@ public class ReportGeneratorTests
     }
 
     [Fact]
-    public void ExcelReport_DatabaseSheetHoldsEachDatabaseWithExposure_AndCompliancePercent()
+    public void ExcelReport_DatabaseSheetHoldsEachDatabaseWithExposure_AndCompliancePercent_SummaryAndDisclaimerNameTheCompany()
     {
         using var wb = Workbook();
+        Assert.Equal("Acme Holdings GmbH", wb.Worksheet("Executive Summary").Cell(3, 2).GetString());
+        Assert.Equal("Acme Holdings GmbH", wb.Worksheet("⚠️ Disclaimer").Cell(6, 1).GetString());
         var rows = wb.Worksheet("Database Compliance").RowsUsed().Skip(1)
             .ToDictionary(r => r.Cell(1).GetString(), r => (Exposure: r.Cell(11).GetFormattedString(), Compliance: r.Cell(10).GetFormattedString()));
         Assert.Equal(("$141,000", "50.0 %"), rows["PRODDB01"]);

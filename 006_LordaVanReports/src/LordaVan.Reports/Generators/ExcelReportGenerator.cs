@@ -470,7 +470,7 @@ public sealed class ExcelReportGenerator
         ws.Range(r, 1, r, 6).Merge();
         r += 2;
 
-        ws.Cell(r, 1).Value = T("organization"); ws.Cell(r, 2).Value = org.Name;
+        ws.Cell(r, 1).Value = T("organization"); ws.Cell(r, 2).Value = !string.IsNullOrEmpty(org.CompanyName) ? org.CompanyName : org.Name;
         ws.Cell(r, 2).Style.Font.Bold = true; r++;
         ws.Cell(r, 1).Value = T("generated"); ws.Cell(r, 2).Value = DateTime.UtcNow;
         ws.Cell(r, 2).Style.DateFormat.Format = "yyyy-MM-dd HH:mm:ss UTC";
@@ -1030,7 +1030,7 @@ public sealed class ExcelReportGenerator
         ws.Cell(3, 1).Style.Alignment.WrapText = true;
 
         ws.Cell(5, 1).Value = T("disc_internal");
-        ws.Cell(6, 1).Value = org.Name;
+        ws.Cell(6, 1).Value = !string.IsNullOrEmpty(org.CompanyName) ? org.CompanyName : org.Name;
         ws.Cell(6, 1).Style.Font.Bold = true;
 
         ws.Cell(8, 1).Value = T("generated");

@@ -4,7 +4,7 @@ using LordaVan.Dashboard.Services;
 
 namespace LordaVan.Tests.Pages;
 
-public class Issue8PageTests : PageTestContext
+public class ImportAndExposurePageTests : PageTestContext
 {
     [Fact]
     public async Task LmsImport_PickSampleFolder_ShowsHostAndExposure_EmptyFolderRefused_ClearAll()

@@ -8,7 +8,7 @@ using ReportsPage = LordaVan.Dashboard.Pages.Reports;
 namespace LordaVan.Tests.Pages;
 
 /// <summary>The pages of issue 9: optimisation, what-if, reports, audit log, each used as a user would after two imports.</summary>
-public class Issue9PageTests : PageTestContext
+public class OptimisationAndReportPageTests : PageTestContext
 {
     private LordaVanLocalService Api => Get<LordaVanLocalService>();
 
