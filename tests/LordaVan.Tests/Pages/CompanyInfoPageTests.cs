@@ -1,6 +1,8 @@
 using Bunit;
 using LordaVan.Dashboard.Pages;
 using LordaVan.Dashboard.Services;
+using LordaVan.Infrastructure.Data;
+using Microsoft.EntityFrameworkCore;
 
 namespace LordaVan.Tests.Pages;
 
@@ -15,5 +17,19 @@ public class CompanyInfoPageTests : PageTestContext
 
         Assert.Equal("Acme Oil & Gas", (await Get<LordaVanLocalService>().GetCompanyInfoAsync())!.CompanyName);
         Assert.Equal("Acme Oil & Gas", Render<CompanyInfo>().Find("input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public async Task CompanyInfo_SaveRefusedByTheDatabase_SaysSo()
+    {
+        var page = Render<CompanyInfo>();
+        var db = Get<LordaVanDbContext>();
+        db.Database.OpenConnection();
+        db.Database.ExecuteSqlRaw("PRAGMA query_only = ON");   // a database that takes no writes
+        page.Find("input").Change("Acme Oil & Gas");
+        await page.Find("button").ClickAsync(new());
+
+        Assert.Contains("readonly", page.Find(".msg-error").TextContent);
+        Assert.Empty(page.FindAll(".save-badge"));
     }
 }

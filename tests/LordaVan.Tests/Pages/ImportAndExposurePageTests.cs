@@ -1,6 +1,9 @@
 using Bunit;
 using LordaVan.Dashboard.Pages;
+using LordaVan.Core.Entities;
+using LordaVan.Core.Enums;
 using LordaVan.Dashboard.Services;
+using LordaVan.Infrastructure.Data;
 
 namespace LordaVan.Tests.Pages;
 
@@ -32,6 +35,21 @@ public class ImportAndExposurePageTests : PageTestContext
         page.WaitForAssertion(() => Assert.Contains("dbcrm02", page.Markup));
         Assert.Contains("dbprod01", page.Markup);
         Assert.Equal("2", page.Find(".sc-value").TextContent);
+    }
+
+    [Fact]
+    public async Task Dashboard_OneDatabaseWithOver200NewerResults_StillCountsBothDatabases()
+    {
+        await ImportSamplesAsync("dbcrm02", "dbprod01");
+        var db = Get<LordaVanDbContext>();
+        var prod = db.DatabaseInstances.Single(d => d.InstanceName == "dbprod01").Id;
+        for (var i = 1; i <= 200; i++)
+            db.ComplianceResults.Add(new ComplianceResult { Snapshot = new ScanSnapshot { DatabaseInstanceId = prod }, DatabaseInstanceId = prod,
+                CalculatedAt = DateTime.UtcNow.AddMinutes(i), RiskLevel = RiskLevel.High });
+        db.SaveChanges();
+
+        var stats = await Get<LordaVanLocalService>().GetDashboardStatsAsync();
+        Assert.Equal(2, stats.CriticalCount + stats.HighCount + stats.MediumCount + stats.LowCount);
     }
 
     [Fact]

@@ -52,4 +52,12 @@ public class LocalServiceTests : PageTestContext
         Assert.Equal(1, summary.WarningCount);
         Assert.DoesNotContain(summary.RecentAlerts, a => a.Title == "gone");
     }
+
+    [Fact]
+    public async Task SeedLicenseEntitlement_NewId_IsListedForTheOrganization()
+    {
+        var api = Get<LordaVanLocalService>();
+        await api.SeedLicenseEntitlementAsync(Guid.NewGuid(), "Oracle Database Enterprise Edition", "ProcessorBased", 4, "CSI-1", null, null);
+        Assert.Equal(4, Assert.Single(await api.GetEntitlementsAsync()).Quantity);
+    }
 }

@@ -14,6 +14,7 @@ public partial class CompanyInfo : ComponentBase
 
     private bool _saving;
     private bool _saved;
+    private string? _error;
 
     protected override async Task OnInitializedAsync()
     {
@@ -26,6 +27,7 @@ public partial class CompanyInfo : ComponentBase
     {
         _saving = true;
         _saved = false;
+        _error = null;
         try
         {
             await Api.SaveCompanyInfoAsync(_info);
@@ -33,7 +35,7 @@ public partial class CompanyInfo : ComponentBase
             AppState.NotifyCompanyInfoChanged();
             _ = Task.Delay(3000).ContinueWith(_ => { _saved = false; InvokeAsync(StateHasChanged); });
         }
-        catch { }
+        catch (Exception ex) { _error = ex.GetBaseException().Message; }
         finally { _saving = false; }
     }
 }

@@ -28,7 +28,6 @@ public sealed partial class LordaVanLocalService
         var latest = await _db.ComplianceResults
             .Where(r => r.DatabaseInstance.Host.Environment.OrganizationId == orgId)
             .OrderByDescending(r => r.CalculatedAt)
-            .Take(200)
             .ToListAsync();
 
         // 按 DB 去重取最新

@@ -40,6 +40,7 @@ public sealed partial class LordaVanLocalService
             _db.Entitlements.Add(new LicenseEntitlement
             {
                 Id = id,
+                OrganizationId = await OrgId(),
                 ProductName = productName,
                 MetricType = Enum.TryParse<LicenseMetricType>(metricType, true, out var mt)
                              ? mt : LicenseMetricType.ProcessorBased,
