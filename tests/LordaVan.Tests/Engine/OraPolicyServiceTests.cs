@@ -28,16 +28,18 @@ public sealed class OraPolicyServiceTests : IDisposable
         var policy = new OraPolicyFile
         {
             Version = "2026.07",
-            FeatureMappings = [new() { FeatureName = "Enterprise Edition", RequiredLicense = "Oracle Database Enterprise Edition", ListPricePerProc = 52_000m }],
+            FeatureMappings = [new() { FeatureName = "Enterprise Edition", RequiredLicense = "Oracle Database Enterprise Edition", ListPricePerProc = 52_000m },
+                new() { FeatureName = "Standard Edition 2", RequiredLicense = "Oracle Database Standard Edition 2", ListPricePerProc = 19_000m }],
         };
         var applied = await new OraPolicyService(_dir).ApplyAsync(policy, "prices.orapolicy");
-        Assert.Equal(1, applied.FeatureMappingsAdded);
+        Assert.Equal(2, applied.FeatureMappingsAdded);
         ComplianceEngine.ResetPricesToDefaults();
 
         var restarted = new OraPolicyService(_dir);
         await restarted.InitializeAsync();
 
         Assert.Equal(52_000m, ComplianceEngine.GetEditionPrice(OracleEdition.EnterpriseEdition));
+        Assert.Equal((19_000m, 17_500m), (ComplianceEngine.GetEditionPrice(OracleEdition.StandardEdition2), ComplianceEngine.GetEditionPrice(OracleEdition.StandardEdition)));
         Assert.Equal("2026.07", restarted.ActivePolicy!.Version);
         Assert.Equal("prices.orapolicy", Assert.Single(restarted.History).FileName);
     }

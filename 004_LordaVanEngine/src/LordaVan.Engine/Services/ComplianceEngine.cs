@@ -44,7 +44,7 @@ public sealed class ComplianceEngine : IComplianceEngine
         {
             var lower = productName.ToLowerInvariant();
             if (lower.Contains("enterprise"))       newPrices[OracleEdition.EnterpriseEdition] = unitPrice;
-            else if (lower.Contains("se2") || lower.Contains("standard2")) newPrices[OracleEdition.StandardEdition2] = unitPrice;
+            else if (lower.Contains("se2") || lower.Contains("standard2") || lower.Contains("standard edition 2")) newPrices[OracleEdition.StandardEdition2] = unitPrice;
             else if (lower.Contains("standard"))    newPrices[OracleEdition.StandardEdition] = unitPrice;
             else if (lower.Contains("personal"))    newPrices[OracleEdition.PersonalEdition] = unitPrice;
         }
