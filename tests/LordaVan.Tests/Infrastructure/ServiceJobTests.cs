@@ -67,6 +67,19 @@ public class ServiceJobTests : IDisposable
     }
 
     [Fact]
+    public async Task SimulateWhatIf_DisableOptionAfterDowngrade_KeepsTheDowngrade()
+    {
+        var ee = AddDatabase("dbfin01", OracleEdition.EnterpriseEdition, 190_000m);
+        var result = Db.ComplianceResults.Single();
+        (result.DatabaseExposureUSD, result.OptionExposureUSD) = (142_500m, 47_500m);
+        Db.SaveChanges();
+
+        // EE → SE2 leaves 7/19 of 190,000 = 70,000; the option takes 11,500 off that
+        var simulated = await Simulate($$"""[{ "Type": "DowngradeEdition", "TargetId": "{{ee.Id}}" }, { "Type": "DisableOption", "TargetId": "{{ee.Id}}", "Value": "11500" }]""");
+        Assert.Equal(58_500m, Math.Round(simulated.ProjectedExposureUSD, 2));
+    }
+
+    [Fact]
     public async Task SimulateWhatIf_AddLicenses_SpendsOneLicencePerDatabaseUnderOneLicence()
     {
         AddDatabase("dbapp01", OracleEdition.EnterpriseEdition, 10_000m);

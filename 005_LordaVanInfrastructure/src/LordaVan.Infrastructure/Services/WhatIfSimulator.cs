@@ -157,8 +157,8 @@ public sealed class WhatIfSimulator
                 foreach (var r in results.Where(r => r.DatabaseInstanceId.ToString() == action.TargetId))
                 {
                     var savings = decimal.TryParse(action.Value, out var val) ? val : 0m;
+                    r.TotalExposureUSD = Math.Max(0, r.TotalExposureUSD - Math.Min(savings, r.OptionExposureUSD));
                     r.OptionExposureUSD = Math.Max(0, r.OptionExposureUSD - savings);
-                    r.TotalExposureUSD = r.DatabaseExposureUSD + r.OptionExposureUSD;
                     impact.Description = $"Disabled option (saved ${action.Value})";
                 }
                 break;
