@@ -13,7 +13,8 @@ public sealed class ReportData
     public readonly List<OracleDatabaseInstance> Dbs;
     public readonly List<ComplianceResult> Results;
     public readonly List<LicenseEntitlement> Entitlements = [new() { ProductName = "Oracle Database Enterprise Edition", MetricType = LicenseMetricType.ProcessorBased, Quantity = 2 }];
-    public readonly List<LicenseRecommendation> Recs = [new() { Type = RecommendationType.EEtoSE2, Title = "Downgrade to Standard Edition 2", EstimatedSavingsUSD = 17_500 }];
+    public readonly List<LicenseRecommendation> Recs = [new() { Type = RecommendationType.EEtoSE2, Title = "Downgrade to Standard Edition 2", EstimatedSavingsUSD = 17_500,
+        Steps = "1. Verify 'Partitioning' usage with DBA team" }];
     public readonly List<MiddlewareInstance> Middleware;
     public readonly List<JavaInstallation> Java;
     public readonly List<CloudOracleInstance> Cloud = [new() { Provider = CloudProvider.AWS, InstanceName = "rds-orders", VCPUs = 4, Edition = OracleEdition.EnterpriseEdition, LicenseModel = CloudLicenseModel.BYOL }];

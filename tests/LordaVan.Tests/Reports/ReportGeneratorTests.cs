@@ -40,6 +40,7 @@ public class ReportGeneratorTests
         Assert.Contains("Partitioning $11,500 4 $46,000", de);   // option gap row: option, trigger, price, processors, exposure
         Assert.Contains("2025-03-02 2 1/2 $190,300 85.5%", de);  // trend row read from ComplianceTrend as it is
         Assert.DoesNotContain("Databases analyzed", de);          // the scope label, asked for under its English text
+        Assert.Contains("1. Nutzung von 'Partitioning' mit dem DBA-Team prüfen", de); // a fix step with its value, translated
         Assert.DoesNotMatch(new Regex(@"\b[a-z]+_[a-z_]+\b(?!\.)"), de); // a key with no string would print as itself
     }
 

@@ -310,7 +310,7 @@ public static class ReportTranslationHelper
                 if (key.Contains("{0}"))
                 {
                     // Pattern with placeholder: extract the variable part
-                    var pattern = "^" + Regex.Escape(key).Replace(@"\{0\}", "(.+)") + "$";
+                    var pattern = "^" + Regex.Escape(key).Replace(@"\{0}", "(.+)") + "$";
                     var match = Regex.Match(content, pattern);
                     if (match.Success && translations.TryGetValue(lang, out var tpl))
                     {
