@@ -23,9 +23,7 @@ public class CompanyInfoPageTests : PageTestContext
     public async Task CompanyInfo_SaveRefusedByTheDatabase_SaysSo()
     {
         var page = Render<CompanyInfo>();
-        var db = Get<LordaVanDbContext>();
-        db.Database.OpenConnection();
-        db.Database.ExecuteSqlRaw("PRAGMA query_only = ON");   // a database that takes no writes
+        Get<LordaVanDbContext>().Database.ExecuteSqlRaw("PRAGMA query_only = ON");   // a database that takes no writes
         page.Find("input").Change("Acme Oil & Gas");
         await page.Find("button").ClickAsync(new());
 
