@@ -20,7 +20,7 @@ public class LocaleTests : PageTestContext
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(dir.FullName, "LordaVan.sln"))) dir = dir.Parent!;
-        var src = Path.Combine(dir.FullName, "003_LordaVanDashboard", "src", "LordaVan.Dashboard");
+        var src = Path.Combine(dir.FullName, "src", "LordaVan.Dashboard");
         // L.T("key") / L.T("key", args) and L.T(cond ? "a" : "b")
         var call = new Regex(@"L\.T\(""([\w.]+)""\s*[,)]|L\.T\([^()""]*(?:""[^""]*""[^()""]*)?\?\s*""([\w.]+)""\s*:\s*""([\w.]+)""\s*\)");
         var keys = Directory.EnumerateFiles(src, "*.*", SearchOption.AllDirectories)
