@@ -7,7 +7,6 @@ using LordaVan.Infrastructure.Data;
 using LordaVan.Reports.Generators;
 using LordaVan.Infrastructure.Services;
 using LordaVan.Core.Validation;
-using CDto = LordaVan.Core.DTOs.CompanyInfoDto;
 using AlertDto = LordaVan.Dashboard.Services.AlertDto;
 using RecommendationDto = LordaVan.Dashboard.Services.RecommendationDto;
 
@@ -168,8 +167,8 @@ public sealed partial class LordaVanLocalService
             .OrderByDescending(a => a.CreatedAt).Take(50).ToListAsync();
         int unread = alerts.Count(a => !a.IsRead && !a.IsDismissed);
         int critical = alerts.Count(a => a.Severity == AlertSeverity.Critical && !a.IsDismissed);
-        int high = alerts.Count(a => a.Severity == AlertSeverity.Warning && !a.IsDismissed);
-        return new AlertSummaryDto(unread, critical, high, alerts.Take(10).Select(MapAlert).ToList());
+        int warning = alerts.Count(a => a.Severity == AlertSeverity.Warning && !a.IsDismissed);
+        return new AlertSummaryDto(unread, critical, warning, alerts.Take(10).Select(MapAlert).ToList());
     }
 
     public async Task<List<AlertDto>> GetAlertsAsync(int limit = 20, bool unreadOnly = false)
@@ -193,11 +192,11 @@ public sealed partial class LordaVanLocalService
     public Task<SubscriptionStatus> GetBillingStatusAsync()
         => Task.FromResult(new SubscriptionStatus("Enterprise", "Active", null));
 
-    public async Task<CDto?> GetCompanyInfoAsync()
+    public async Task<CompanyInfoDto?> GetCompanyInfoAsync()
     {
         var org = await _db.Organizations.FirstOrDefaultAsync();
         if (org == null) return null;
-        return new CDto(org.CompanyName, org.Industry, org.Country, org.ContactPerson,
+        return new CompanyInfoDto(org.CompanyName, org.Industry, org.Country, org.ContactPerson,
             org.ContactEmail, org.ContactPhone, org.LicenseMetric, org.OracleCsi, org.EmployeeCount, org.Notes);
     }
 
@@ -257,7 +256,7 @@ public sealed partial class LordaVanLocalService
         await _db.SaveChangesAsync();
     }
 
-    public async Task SaveCompanyInfoAsync(CDto info)
+    public async Task SaveCompanyInfoAsync(CompanyInfoDto info)
     {
         var org = await _db.Organizations.FirstOrDefaultAsync();
         if (org == null) return;

@@ -124,7 +124,7 @@ public sealed partial class LordaVanLocalService
             c.InstanceName, c.InstanceClass, c.VCPUs, c.MemoryGB, c.Edition.ToString(),
             c.Version ?? "", c.LicenseModel.ToString(), c.OracleProcessorsRequired,
             c.EstimatedMonthlyCloudCostUSD, c.BYOLSavingsUSD, c.MultiAZ, c.IsReadReplica,
-            c.Status.ToString(), c.LastSyncAt)).ToList();
+            c.Status, c.LastSyncAt)).ToList();
 
         return new CloudSummaryDto(items.Count, byProvider,
             items.Sum(c => c.VCPUs), items.Sum(c => c.OracleProcessorsRequired),

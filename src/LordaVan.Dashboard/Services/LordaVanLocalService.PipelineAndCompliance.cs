@@ -224,7 +224,7 @@ public sealed partial class LordaVanLocalService
             dbCompliance.Add(new DatabaseComplianceDto(
                 db.Id, db.InstanceName, host.Hostname,
                 db.Edition.ToString(), db.Version ?? "Unknown",
-                r.EffectiveCores, (decimal)host.CoreFactor,
+                r.EffectiveCores, host.CoreFactor,
                 (int)r.ProcessorsRequired, r.ProcessorsOwned, r.ProcessorGap,
                 r.TotalExposureUSD, r.CompliancePercent, r.RiskLevel.ToString(),
                 host.VirtTech == VirtualizationTech.VMware,
@@ -282,11 +282,11 @@ public sealed partial class LordaVanLocalService
         a.Title, a.Message, a.Details, a.IsRead, a.CreatedAt,
         a.DatabaseInstanceId, a.DatabaseInstance?.InstanceName,
         a.PreviousExposure, a.CurrentExposure,
-        a.PreviousRiskLevel?.ToString(), a.CurrentRiskLevel?.ToString());
+        a.PreviousRiskLevel, a.CurrentRiskLevel);
 
     private static RecommendationDto MapRec(LicenseRecommendation r) => new(
         r.Id, r.Type.ToString(), r.Title, r.Description,
-        r.EstimatedSavingsUSD, r.Priority.ToString(), r.EffortDays,
+        r.EstimatedSavingsUSD, r.Priority, r.EffortDays,
         r.RequiresDowntime, r.Steps, r.Prerequisites, r.RiskNotes,
         r.IsAccepted, r.IsDismissed, r.AcceptedAt, r.AcceptedBy,
         r.ImplementedAt, r.ActualSavingsUSD, r.CreatedAt);
