@@ -19,7 +19,7 @@ public sealed class ComplianceEngine : IComplianceEngine
 
     private const string EngineVersion = "2.5.0";
 
-    // ── Oracle Database EE list prices (SETUP-14: Overridable Engine) ──
+    // ── Oracle Database EE list prices ──
     // Source: Oracle Technology Price List. USD.
     private static readonly Dictionary<OracleEdition, decimal> _defaultPrices = new()
     {
@@ -30,11 +30,11 @@ public sealed class ComplianceEngine : IComplianceEngine
         [OracleEdition.Express]            = 0m,
     };
 
-    // Active price table — mutable at runtime for SETUP-14 price overrides
+    // Active price table — mutable at runtime for price overrides
     private static Dictionary<OracleEdition, decimal> _editionPrices = new(_defaultPrices);
 
     /// <summary>
-    /// SETUP-14: Overridable Engine — apply runtime price overrides from configuration.
+    /// Apply runtime price overrides from configuration.
     /// Allows administrators to update pricing without rebuilding the engine.
     /// </summary>
     public static void ApplyPriceOverrides(IEnumerable<(string ProductName, decimal UnitPrice)> overrides)
@@ -169,8 +169,8 @@ public sealed class ComplianceEngine : IComplianceEngine
         entitledProcessors += entitledNamedUplus / minRatio;
 
         var processorGap = Math.Max(0, processorsRequired - entitledProcessors);
-        var priceEE = _editionPrices.GetValueOrDefault(edition, 47_500m);
-        var databaseExposure = processorGap * priceEE;
+        var editionPrice = _editionPrices.GetValueOrDefault(edition, 47_500m);
+        var databaseExposure = processorGap * editionPrice;
         var optionExposure = optionGaps.Sum(g => g.TotalExposure);
         var totalExposure = databaseExposure + optionExposure;
 
@@ -203,7 +203,7 @@ public sealed class ComplianceEngine : IComplianceEngine
         }
 
         explanation.AppendLine($"Processors Owned: {entitledProcessors} | Gap: {processorGap}");
-        explanation.AppendLine($"Database Exposure: ${databaseExposure:N0} ({processorGap} gap × ${priceEE:N0}/proc)");
+        explanation.AppendLine($"Database Exposure: ${databaseExposure:N0} ({processorGap} gap × ${editionPrice:N0}/proc)");
 
         if (optionGaps.Count > 0)
         {
