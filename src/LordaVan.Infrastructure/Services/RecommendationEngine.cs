@@ -40,8 +40,8 @@ public sealed class RecommendationEngine
     {
         var recommendations = new List<LicenseRecommendation>();
 
-        // PERF-001: Server-side filtering + projection via GroupBy.First().
-        // PERF-1/PERF-004: Filter by organizationId at SQL level before materialization.
+        // Server-side filtering + projection via GroupBy.First().
+        // Filter by organizationId at SQL level before materialization.
         var latestIds = await _db.ComplianceResults
             .AsNoTracking()
             .Where(r => r.DatabaseInstance.Host.Environment.OrganizationId == organizationId)
@@ -100,7 +100,7 @@ public sealed class RecommendationEngine
         // 7. Non-production database review
         CheckTestEnvironments(recommendations, organizationId, hosts, results);
 
-        // PERF-1: Filter Middleware by organizationId at SQL level.
+        // Filter Middleware by organizationId at SQL level.
         var middlewareInstances = await _db.MiddlewareInstances
             .AsNoTracking()
             .Include(m => m.Host)
@@ -293,8 +293,8 @@ public sealed class RecommendationEngine
     {
         if (!javaInstalls.Any()) return;
 
-        var estimatedRevenue = javaInstalls.Max(j => j.EstimatedAnnualCostUSD ?? 0m);
-        if (estimatedRevenue <= 0) return;
+        var estimatedAnnualCost = javaInstalls.Max(j => j.EstimatedAnnualCostUSD ?? 0m);
+        if (estimatedAnnualCost <= 0) return;
 
         recs.Add(new LicenseRecommendation
         {
@@ -303,10 +303,10 @@ public sealed class RecommendationEngine
             Title = $"Replace {javaInstalls.Count} Oracle Java installations",
             Description =
                 $"Found {javaInstalls.Count} Oracle JDK installations requiring " +
-                $"Java SE Universal subscription (${estimatedRevenue:N0}/year based on employee count). " +
+                $"Java SE Universal subscription (${estimatedAnnualCost:N0}/year based on employee count). " +
                 $"Open-source TCK-certified JDK distributions are drop-in replacements with zero licensing cost.",
-            EstimatedSavingsUSD = estimatedRevenue,
-            Priority = estimatedRevenue > 500_000 ? "Critical" : "High",
+            EstimatedSavingsUSD = estimatedAnnualCost,
+            Priority = estimatedAnnualCost > 500_000 ? "Critical" : "High",
             EffortDays = 2,
             RequiresDowntime = false,
             Steps =
@@ -337,9 +337,9 @@ public sealed class RecommendationEngine
         if (smallHosts.Count < 3) return;
 
         var totalProcessors = smallHosts.Sum(r => r.ProcessorsRequired);
-        var potentialSavings = Math.Max(4, totalProcessors / 2);
-        if (totalProcessors - potentialSavings <= 0) return;
-        var annualSavings = (totalProcessors - potentialSavings) * 47500m;
+        var processorsAfterConsolidation = Math.Max(4, totalProcessors / 2);
+        if (totalProcessors - processorsAfterConsolidation <= 0) return;
+        var annualSavings = (totalProcessors - processorsAfterConsolidation) * 47500m;
 
         recs.Add(new LicenseRecommendation
         {
@@ -349,7 +349,7 @@ public sealed class RecommendationEngine
             Description =
                 $"Found {smallHosts.Count} databases each on dedicated servers with " +
                 $"≤2 processor requirement. Consolidating to fewer multi-tenant servers " +
-                $"could save ~{totalProcessors - potentialSavings} processor licenses " +
+                $"could save ~{totalProcessors - processorsAfterConsolidation} processor licenses " +
                 $"(${annualSavings:N0}/year).",
             EstimatedSavingsUSD = annualSavings,
             Priority = "Medium",
